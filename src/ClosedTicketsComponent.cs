@@ -5,7 +5,6 @@ using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.Json;
 using System.Threading.Tasks;
-using BlazorStyled;
 using global::Microsoft.AspNetCore.Components;
 using global::Microsoft.AspNetCore.Components.Authorization;
 using global::Microsoft.AspNetCore.Components.Rendering;
@@ -18,7 +17,7 @@ using TicketingFront.Services;
 namespace TicketingFront.Pages;
 
 [Route("/closedtickets")]
-public class ClosedTicketsComponent : ComponentBase
+public class ClosedTicketsComponent : ComponentBase, IAsyncDisposable
 {
     private int pageCount;
 
@@ -129,7 +128,11 @@ public class ClosedTicketsComponent : ComponentBase
 
     public async ValueTask DisposeAsync()
     {
-        await hubConnection.DisposeAsync();
+        // A non-technician is sent to the login page before a connection is made.
+        if (hubConnection != null)
+        {
+            await hubConnection.DisposeAsync();
+        }
     }
     /// <summary>
     /// Non-staff users are sent to the login page before any ticket request or hub connection is
@@ -156,7 +159,7 @@ public class ClosedTicketsComponent : ComponentBase
             // first page on screen.
             await LoadTickets(1);
 
-            var connection = new HubConnectionBuilder()
+            var connection = hubConnection = new HubConnectionBuilder()
            .WithUrl(BaseAddress + "/hubService")
            .WithAutomaticReconnect()
            .Build();

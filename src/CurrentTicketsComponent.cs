@@ -5,7 +5,6 @@ using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.Json;
 using System.Threading.Tasks;
-using BlazorStyled;
 using global::Microsoft.AspNetCore.Components;
 using global::Microsoft.AspNetCore.Components.Authorization;
 using global::Microsoft.AspNetCore.Components.Rendering;
@@ -17,8 +16,9 @@ using TicketingFront.Services;
 
 namespace TicketingFront.Pages;
 
+[Route("/")]
 [Route("/currenttickets")]
-public class CurrentTicketsComponent : ComponentBase
+public class CurrentTicketsComponent : ComponentBase, IAsyncDisposable
 {
     private int pageCount;
 
@@ -198,7 +198,7 @@ public class CurrentTicketsComponent : ComponentBase
         // list resets the badge.
         SingletonService.Reset();
         // The connection is built before the role check, and it is started on both branches below.
-        var connection = new HubConnectionBuilder()
+        var connection = hubConnection = new HubConnectionBuilder()
          .WithUrl(BaseAddress + "/hubService")
          .WithAutomaticReconnect()
          .Build();

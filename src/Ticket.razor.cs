@@ -16,7 +16,7 @@ using Microsoft.AspNetCore.Components.Web;
 namespace TicketingFront.Pages;
 
 [Route("/Ticket/{Id}")]
-public class Ticket : ComponentBase
+public class TicketComponent : ComponentBase, IAsyncDisposable
 {
     [Parameter] public string Id { get; set; }
     [Inject] private AuthenticationStateProvider AuthenticationStateProvider { get; set; }
@@ -214,7 +214,7 @@ public class Ticket : ComponentBase
             IsNotCustomer = bool.Parse(isTechnicianClaim.Value);
 
         }        // Create the SignalR connection
-        var connection = new HubConnectionBuilder()
+        var connection = hubConnection = new HubConnectionBuilder()
             .WithUrl(baseAddress + "/hubService")
             .WithAutomaticReconnect()
             .Build();

@@ -1,0 +1,9 @@
+namespace TicketingFront.Dtos;
+
+public enum TicketState
+{
+    Sent,
+    Seen,
+    Responded,
+    Closed
+}

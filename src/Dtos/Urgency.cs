@@ -1,0 +1,8 @@
+namespace TicketingFront.Dtos;
+
+public enum Urgency
+{
+    Normal,
+    Immediate,
+    Critical
+}
