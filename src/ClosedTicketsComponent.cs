@@ -125,10 +125,12 @@ public class ClosedTicketsComponent : ComponentBase, IAsyncDisposable
     IHttpClientFactory HttpClientFactory { get; set; }
 
     HubConnection hubConnection;
+    private bool disposed;
 
     public async ValueTask DisposeAsync()
     {
-        // A non-technician is sent to the login page before a connection is made.
+        disposed = true;
+        // No connection is made for a non-technician, nor for a page left while it loads.
         if (hubConnection != null)
         {
             await hubConnection.DisposeAsync();
@@ -158,6 +160,11 @@ public class ClosedTicketsComponent : ComponentBase, IAsyncDisposable
             // Tickets are loaded before the hub connects, so a failed hub start still leaves the
             // first page on screen.
             await LoadTickets(1);
+            // The page can be left while that page loads; no connection is made for it then.
+            if (disposed)
+            {
+                return;
+            }
 
             var connection = hubConnection = new HubConnectionBuilder()
            .WithUrl(BaseAddress + "/hubService")

@@ -229,7 +229,7 @@ public class CurrentTicketsComponent : ComponentBase, IAsyncDisposable
                 // The ticket is prepended to the page currently shown, whatever its number. The
                 // page then holds more than its usual size until the next LoadTickets replaces it,
                 // and that reload also drops the inserted rows.
-                tickets.Items.Insert(0, ticket);
+                tickets?.Items.Insert(0, ticket);
                 newTicketIds.Insert(0, ticket.Id);
                 // Hub callbacks run outside the renderer's context, so the render must be
                 // marshalled through InvokeAsync.

@@ -30,9 +30,15 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
     private TicketingFront.Dtos.Ticket ticket;
     private ElementReference DivRef;
     private HubConnection hubConnection;
+    private bool disposed;
     public async ValueTask DisposeAsync()
     {
-        await hubConnection.DisposeAsync();
+        disposed = true;
+        // The page can be left while its first fetch runs, before the connection is made.
+        if (hubConnection != null)
+        {
+            await hubConnection.DisposeAsync();
+        }
     }
 
     /// <summary>
@@ -141,7 +147,7 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
             builder.AddAttribute(52, "class", "d-flex flex-row align-items-center");
             foreach (var attachment in detail.FileAttachments ?? Enumerable.Empty<FileAttachment>())
             {
-                string fileUrl = Path.Combine(backendUrl ?? "", attachment?.Url ?? "");
+                string fileUrl = $"{backendUrl?.TrimEnd('/')}/{attachment?.Url?.TrimStart('/')}";
                 builder.OpenElement(53, "a");
                 builder.AddAttribute(54, "href", fileUrl);
                 builder.AddMarkupContent(55, "<i class=\"bi bi-file-earmark-arrow-down\"></i>");
@@ -202,6 +208,11 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
     }
     protected override async Task OnParametersSetAsync()
     {
+        // The router keeps this page when another ticket's route opens, so that ticket is fetched here.
+        if (ticket?.Id != Id)
+        {
+            await FetchData();
+        }
         string? baseAddress = Configuration["Backend:Url"];
 
         var authState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
@@ -213,7 +224,11 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
             // for anything else.
             IsNotCustomer = bool.Parse(isTechnicianClaim.Value);
 
-        }        // Create the SignalR connection
+        }        // One connection serves the page while it lives; its handlers read Id when an event comes.
+        if (hubConnection != null || disposed)
+        {
+            return;
+        }
         var connection = hubConnection = new HubConnectionBuilder()
             .WithUrl(baseAddress + "/hubService")
             .WithAutomaticReconnect()
@@ -236,7 +251,7 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
             var response = ticketRespondedDto.ticketId;
             if (this.Id == response)
             {
-                FetchData();
+                await FetchData();
             }
         });
         if (IsNotCustomer)
@@ -249,7 +264,7 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
                 SingletonService.IncrementNumber();
                 if (this.Id == response)
                 {
-                    FetchData();
+                    await FetchData();
                 }
             });
             // A new ticket only bumps the shared counter, since nothing on this page shows it.
@@ -288,7 +303,7 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
         StateHasChanged();
     }
     public string backendUrl;
-    private async void RefreshParent()
+    private async Task RefreshParent()
     {
         await FetchData();
         await JS.InvokeVoidAsync("scrollToEnd", DivRef);
@@ -315,7 +330,8 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
             "آیا مطمئن هستید که می خواهید تیکت را حذف کنید؟");
         if (confirm)
         {
-            await Http.DeleteAsync(backendUrl + $"/api/tickets/DeleteSingleTicket/" + id);
+            // A refused close throws here, so the page stays and shows nothing as closed.
+            (await Http.DeleteAsync(backendUrl + $"/api/tickets/DeleteSingleTicket/" + id)).EnsureSuccessStatusCode();
             Navigation.NavigateTo("/");
         }
     }

@@ -32,6 +32,22 @@ public class TicketComponentTests : BackendTestContext
     }
 
     [Fact]
+    public async Task AnotherTicketsRoute_ShowsThatTicket_OverTheSameConnection()
+    {
+        SignInTechnician();
+        var page = RenderTicket("6");
+        WaitForHubHandlers(page, 3);
+
+        page.Render(parameters => parameters.Add(p => p.Id, "7"));
+
+        page.WaitForAssertion(() => Assert.Equal("شناسه تیکت: 7", page.Find("p").TextContent));
+        await Task.Delay(500);
+        await CustomerRepliesAsync("9");
+        await Task.Delay(500);
+        Assert.Equal(1, Counter.Number);
+    }
+
+    [Fact]
     public void Reply_IsSentAsResponse_ThreadFetchedAgainAndScrolled_BlankSendsNothing()
     {
         SignInTechnician();

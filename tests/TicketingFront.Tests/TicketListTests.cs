@@ -90,4 +90,19 @@ public class TicketListTests : BackendTestContext
         Render<CurrentTicketsComponent>();
         Assert.Equal(0, Counter.Number);
     }
+
+    [Fact]
+    public async Task PagesLeftWhileLoading_KeepNoConnection()
+    {
+        SignInTechnician();
+        Render<ClosedTicketsComponent>();
+        Render<TicketComponent>(parameters => parameters.Add(p => p.Id, "6"));
+
+        await DisposeComponentsAsync();
+        await Task.Delay(1000);
+        await SubmitTicketAsync("یک");
+        await Task.Delay(500);
+
+        Assert.Equal(0, Counter.Number);
+    }
 }
