@@ -175,13 +175,13 @@ public class ClosedTicketsComponent : ComponentBase, IAsyncDisposable
 
             // On this page, hub events only bump the shared counter; the closed list itself is
             // never changed.
-            connection.On<string>("CustomerResponded", async response =>
+            connection.On<string>("CustomerResponded", async ticketId =>
             {
 
                 SingletonService.IncrementNumber();
             });
 
-            connection.On<string>("TicketSubmitted", async response =>
+            connection.On<string>("TicketSubmitted", async ticketId =>
             {
 
                 SingletonService.IncrementNumber();

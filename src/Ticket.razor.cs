@@ -248,8 +248,7 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
         // as exact strings.
         connection.On<TicketRespondedDto>("TicketResponded", async (ticketRespondedDto) =>
         {
-            var response = ticketRespondedDto.ticketId;
-            if (this.Id == response)
+            if (this.Id == ticketRespondedDto.ticketId)
             {
                 await FetchData();
             }
@@ -257,18 +256,18 @@ public class TicketComponent : ComponentBase, IAsyncDisposable
         if (IsNotCustomer)
         {
 
-            connection.On<string>("CustomerResponded", async (response) =>
+            connection.On<string>("CustomerResponded", async (ticketId) =>
             {
                 // The shared counter goes up for a customer reply on any ticket. The thread is
                 // refetched only for this page's ticket.
                 SingletonService.IncrementNumber();
-                if (this.Id == response)
+                if (this.Id == ticketId)
                 {
                     await FetchData();
                 }
             });
             // A new ticket only bumps the shared counter, since nothing on this page shows it.
-            connection.On<string>("TicketSubmitted", async (response) =>
+            connection.On<string>("TicketSubmitted", async (ticketId) =>
             {
                 SingletonService.IncrementNumber();
             });
