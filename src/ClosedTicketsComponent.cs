@@ -147,12 +147,12 @@ public class ClosedTicketsComponent : ComponentBase, IAsyncDisposable
 
         var user = (await AuthenticationStateProvider.GetAuthenticationStateAsync()).User;
         // Without the claim, IsNotCustomer stays false and the user is redirected.
-        var boolClaim = user.Claims.FirstOrDefault(c => c.Type == "IsTechnician");
-        if (boolClaim != null)
+        var isTechnicianClaim = user.Claims.FirstOrDefault(c => c.Type == "IsTechnician");
+        if (isTechnicianClaim != null)
         {
             // bool.Parse accepts only "true" or "false", in any letter case. Any other claim value
             // throws here and stops initialization.
-            IsNotCustomer = bool.Parse(boolClaim.Value);
+            IsNotCustomer = bool.Parse(isTechnicianClaim.Value);
         }
 
         if (IsNotCustomer)

@@ -189,10 +189,10 @@ public class CurrentTicketsComponent : ComponentBase, IAsyncDisposable
         var BaseAddress = Configuration["Backend:Url"];
 
         var user = (await AuthenticationStateProvider.GetAuthenticationStateAsync()).User;
-        var boolClaim = user.Claims.FirstOrDefault(c => c.Type == "IsTechnician");
-        if (boolClaim != null)
+        var isTechnicianClaim = user.Claims.FirstOrDefault(c => c.Type == "IsTechnician");
+        if (isTechnicianClaim != null)
         {
-            IsNotCustomer = bool.Parse(boolClaim.Value);
+            IsNotCustomer = bool.Parse(isTechnicianClaim.Value);
         }
         // This clears the shared counter that the closed-ticket page increments, so opening this
         // list resets the badge.
