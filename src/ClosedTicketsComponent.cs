@@ -206,8 +206,7 @@ public class ClosedTicketsComponent : ComponentBase, IAsyncDisposable
         HttpResponseMessage httpResponse = await Http.GetAsync($"{BaseAddress}/api/tickets/ClosedTickets?pageNumber={pageNumber}");
         // A non-success status throws here, so the previously shown page stays in place.
         httpResponse.EnsureSuccessStatusCode();
-        var tickets = await httpResponse.Content.ReadFromJsonAsync<PagedResult<Ticket>>();
-        this.tickets = tickets;
+        tickets = await httpResponse.Content.ReadFromJsonAsync<PagedResult<Ticket>>();
         // This forces a render as soon as the new page is stored, including during initialization.
         StateHasChanged();
     }

@@ -263,8 +263,7 @@ public class CurrentTicketsComponent : ComponentBase, IAsyncDisposable
         HttpResponseMessage httpResponse = await Http.GetAsync($"{BaseAddress}/api/tickets/tickets?pageNumber={pageNumber}");
         // A non-success status throws here and leaves the current list as it was.
         httpResponse.EnsureSuccessStatusCode();
-        var tickets = await httpResponse.Content.ReadFromJsonAsync<PagedResult<Ticket>>();
-        this.tickets = tickets;
+        tickets = await httpResponse.Content.ReadFromJsonAsync<PagedResult<Ticket>>();
         StateHasChanged();
     }
     /// <summary>
