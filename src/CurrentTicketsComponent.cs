@@ -5,12 +5,12 @@ using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.Json;
 using System.Threading.Tasks;
-using global::Microsoft.AspNetCore.Components;
-using global::Microsoft.AspNetCore.Components.Authorization;
-using global::Microsoft.AspNetCore.Components.Rendering;
-using global::Microsoft.AspNetCore.Components.Web;
-using global::Microsoft.AspNetCore.SignalR.Client;
-using global::Microsoft.Extensions.Configuration;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.Configuration;
 using TicketingFront.Dtos;
 using TicketingFront.Services;
 
