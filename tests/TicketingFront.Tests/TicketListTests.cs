@@ -80,7 +80,9 @@ public class TicketListTests : BackendTestContext
         WaitForHubHandlers(closed, 2);
 
         await SubmitTicketAsync("یک");
-        closed.WaitForState(() => Counter.Number == 1);
+        // The count renders nothing on this page, so there is no render to wait for.
+        await Task.Delay(500);
+        Assert.Equal(1, Counter.Number);
 
         await DisposeComponentsAsync();
         await CustomerRepliesAsync("9");
